@@ -64,8 +64,9 @@ namespace MFER
 				for(int i=0;i<=chn;i++){
 					if(j==frm){
 						wTable[wTop.chn]=wTop;
-						wTop= wTop.wLink;
 					}
+					wTop= wTop.wLink;
+					if(j!=frm)continue;
 					// The checkbox renamed is picked by the lead code, not by the channel index i.
 					// Lead codes 1 to 8 become lead names, and any other code keeps the "CH-n"
 					// text.
@@ -744,7 +745,7 @@ namespace MFER
 			sw.Close();
 			fs.Close();
 			// Saving closes the dialog, so one form instance writes at most one file.
-			this.Dispose();
+			this.Close();
 		}
 	}
 }

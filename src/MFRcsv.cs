@@ -460,7 +460,7 @@ namespace MFER
 			rB5.Height = 25;
 			rB5.Width = 60;
 
-			fullLen.Location = new Point(650, rB1.Location.Y);
+			fullLen.Location = new Point(rB5.Location.X + rB5.Width, rB1.Location.Y);
 
 			Wave.Refresh();
 			vScl.Refresh();
@@ -751,7 +751,7 @@ namespace MFER
 							for(int c=1; c<=chs && !full; c++){
 								Waveview wd = GetDefInf(c, frm);
 								for(int b=0; b<wd.block; b++){
-									if(n <= pos + i2 || point + i2 + pos >= dtLen){
+									if(n <= pos || point + i2 + pos >= dtLen){
 										full = true;
 										break;
 									}
@@ -1094,11 +1094,14 @@ namespace MFER
 
 		private void menuCSV_Click(object sender, System.EventArgs e)
 		{
-			int len = this.Wave.Size.Width;
-			if(fullLen.Checked)
+			int start = this.Wave.AutoScrollPosition.X;
+			int len = Math.Min(this.Wave.ClientSize.Width, cForm.sequence * cForm.block + start);
+			if(fullLen.Checked){
+				start = 0;
 				len = cForm.sequence * cForm.block;
+			}
 			CSV dlg = new CSV(wQueue, cForm.channel, cForm.frm, dispCHN,
-				this.Wave.AutoScrollPosition.X, this.Wave.Size.Width, len);
+				start, this.Wave.Size.Width, len);
 			dlg.ShowDialog(this);
 			dlg.Dispose();
 		}
