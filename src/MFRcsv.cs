@@ -490,7 +490,14 @@ namespace MFER
 
 		private void MFERanz(string fn)
 		{
-			FileStream fs = File.Open(fn, FileMode.Open, FileAccess.Read);
+			FileStream fs;
+			try{
+				fs = File.Open(fn, FileMode.Open, FileAccess.Read);
+			}
+			catch(Exception ex){
+				MessageBox.Show(ex.Message, "MFER Format");
+				return;
+			}
 			this.Text = "MFER format [" + fn + "]";
 
 			long length = fs.Length;
@@ -561,6 +568,7 @@ namespace MFER
 							wk2.resolution = wk1.resolution;
 							wk2.sampling = wk1.sampling;
 							wk2.sequence = wk1.sequence;
+							wk2.dType = wk1.dType;
 							wk2.wave = null;
 						}
 					}
@@ -1017,7 +1025,6 @@ namespace MFER
 				for(int i=0; i+(interval*5)<=Wave.Height; i++){
 					g.DrawLine(Pens.Black, 8, scl + i*interval*5, scl, scl + i*interval*5);
 				}
-				g.Dispose();
 			}
 		}
 		private void hSclPaint(object sender, System.Windows.Forms.PaintEventArgs e)
@@ -1036,7 +1043,6 @@ namespace MFER
 				for(int i=0; i*interval*5<Wave.Width; i++){
 					g.DrawLine(Pens.Black, i*interval*5, 8, i*interval*5, scl);
 				}		
-				g.Dispose();
 			}
 		}
 		private void CHNchanged(object sender, System.EventArgs e)

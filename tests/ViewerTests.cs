@@ -43,14 +43,15 @@ public class ViewerTests
 	}
 	static object Get(object o, string name) { return o.GetType().GetField(name, Any).GetValue(o); }
 	static void Call(object o, string name, params object[] args) { o.GetType().GetMethod(name, Any).Invoke(o, args); }
+	static void Drop(MFERForm f, string path) { Call(f, "MFERFormat_DragDrop", f, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.All, DragDropEffects.All)); }
 
-	// モーダルで開いた T に act を行い、閉じてから menu を返す
-	static void OnDialog<T>(MFERForm f, string menu, Action<T> act) where T : Form
+	// open がモーダルで開いた T に act を行い、閉じてから返る
+	static void OnDialog<T>(Action open, Action<T> act) where T : Form
 	{
 		Exception error = null;
 		var timer = new System.Windows.Forms.Timer { Interval = 50 };
 		timer.Tick += (s, e) => {
-			T dlg = Application.OpenForms.OfType<T>().FirstOrDefault();
+			T dlg = Application.OpenForms.OfType<T>().FirstOrDefault(d => !(d is MFERForm));
 			if(dlg == null) return;
 			timer.Stop();
 			try { act(dlg); }
@@ -58,14 +59,14 @@ public class ViewerTests
 			if(!dlg.IsDisposed && dlg.Visible) dlg.Close();
 		};
 		timer.Start();
-		try { Call(f, menu, f, EventArgs.Empty); }
+		try { open(); }
 		finally { timer.Dispose(); }
 		if(error != null) throw error;
 	}
 	static string[] Export(MFERForm f, Action<CSV> act)
 	{
 		string path = Path.GetTempFileName();
-		OnDialog<CSV>(f, "menuCSV_Click", dlg => { act(dlg); Call(dlg, "fileSave", path); });
+		OnDialog<CSV>(() => Call(f, "menuCSV_Click", f, EventArgs.Empty), dlg => { act(dlg); Call(dlg, "fileSave", path); });
 		return File.ReadAllLines(path);
 	}
 
@@ -91,22 +92,29 @@ public class ViewerTests
 	{
 		using(MFERForm f = Open(Concat(Header(1, 1), Wave(9), End))){
 			string two = Write(Concat(Header(2, 2), Wave(1, 2, 3, 4), Wave(5, 6, 7, 8), End));
-			Call(f, "MFERFormat_DragDrop", f, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { two }), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
+			Drop(f, two);
 			Assert.Equal(new short[] { 3, 4 }, f.GetDefInf(2, 0).wave);
 			((ComboBox)Get(f, "frameBox")).SelectedIndex = 1;
 			((ComboBox)Get(f, "waveBox")).SelectedIndex = 1;
+			Assert.Equal(new short[] { 7, 8 }, ((Waveview)Get(f, "cForm")).wave);
+			// 開けないもの (フォルダ) は知らせるだけで、表示中のファイルは残る
+			string caption = null;
+			OnDialog<Form>(() => Drop(f, Path.GetTempPath()), dlg => caption = dlg.Text);
+			Assert.Equal("MFER Format", caption);
+			Assert.EndsWith(two + "]", f.Text);
 			Assert.Equal(new short[] { 7, 8 }, ((Waveview)Get(f, "cForm")).wave);
 		}
 	}
 
 	[Fact]
-	public void LittleEndianDifferenceDataIsSummed()
+	public void LittleEndianDifferenceDataIsSummedInEveryFrame()
 	{
-		byte[] mfer = Concat(Tag(1, 1), Tag(4, 4, 0), Tag(5, 1), Tag(0x0B, 0, 0, 0xF4, 1), Tag(0x0E, 1, 0), Tag(0x1E, 10, 0xFD, 5, 0x80), End);
+		byte[] mfer = Concat(Tag(1, 1), Tag(4, 4, 0), Tag(5, 1), Tag(0x0B, 0, 0, 0xF4, 1), Tag(0x0E, 1, 0), Tag(0x1E, 10, 0xFD, 5, 0x80), Tag(0x1E, 1, 2, 3, 4), End);
 		using(MFERForm f = Open(mfer)){
 			Waveview w = f.GetDefInf(1, 0);
 			Assert.Equal(0.002, w.sampling, 9);
 			Assert.Equal(new short[] { 10, 7, 12, -116 }, w.wave);
+			Assert.Equal(new short[] { 1, 3, 6, 10 }, f.GetDefInf(1, 1).wave);
 		}
 	}
 
@@ -129,6 +137,23 @@ public class ViewerTests
 			Assert.NotEqual(0, b.GetPixel(0, 30).A);
 			Assert.NotEqual(0, b.GetPixel(3, 70).A);
 			Assert.Equal(0, b.GetPixel(0, 10).A);
+		}
+	}
+
+	[Fact]
+	public void RulersTickEveryTwentyUvAndMillisecondsAndLeaveThePaintGraphicsUsable()
+	{
+		using(MFERForm f = Open(Concat(Header(1, 100), Wave(new short[100]), End)))
+		using(Bitmap b = new Bitmap(100, 100))
+		using(Graphics g = Graphics.FromImage(b)){
+			// 5 uV, 500 Hz: 縦は 4 ドット、横は 10 ドットごとに目盛り
+			Call(f, "vSclPaint", f, new PaintEventArgs(g, new Rectangle(0, 0, 100, 100)));
+			Assert.NotEqual(0, b.GetPixel(14, 24).A);
+			Assert.Equal(0, b.GetPixel(14, 26).A);
+			g.Clear(Color.Transparent);
+			Call(f, "hSclPaint", f, new PaintEventArgs(g, new Rectangle(0, 0, 100, 100)));
+			Assert.NotEqual(0, b.GetPixel(10, 13).A);
+			Assert.Equal(0, b.GetPixel(15, 13).A);
 		}
 	}
 
@@ -168,7 +193,7 @@ public class ViewerTests
 	{
 		using(MFERForm f = Open(Concat(Header(1, 1), Wave(9), End))){
 			string text = null;
-			OnDialog<About>(f, "vmItem_Click", dlg => {
+			OnDialog<About>(() => Call(f, "vmItem_Click", f, EventArgs.Empty), dlg => {
 				text = string.Join(" ", dlg.Controls.Cast<Control>().Select(c => c.Text));
 				((Button)Get(dlg, "okBt")).PerformClick();
 			});
