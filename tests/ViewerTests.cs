@@ -49,13 +49,16 @@ public class ViewerTests
 	static void OnDialog<T>(Action open, Action<T> act) where T : Form
 	{
 		Exception error = null;
+		T dlg = null;
 		var timer = new System.Windows.Forms.Timer { Interval = 50 };
+		// 閉じるまで刻み続ける (刻みごとにモーダルループを起こす)
 		timer.Tick += (s, e) => {
-			T dlg = Application.OpenForms.OfType<T>().FirstOrDefault(d => !(d is MFERForm));
-			if(dlg == null) return;
-			timer.Stop();
-			try { act(dlg); }
-			catch(Exception ex) { error = ex; }
+			if(dlg == null){
+				dlg = Application.OpenForms.OfType<T>().FirstOrDefault(d => !(d is MFERForm) && d.Visible);
+				if(dlg == null) return;
+				try { act(dlg); }
+				catch(Exception ex) { error = ex; }
+			}
 			if(!dlg.IsDisposed && dlg.Visible) dlg.Close();
 		};
 		timer.Start();
