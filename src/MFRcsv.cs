@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 
-public enum bsp
-{   bend = 0, bbss = 1, bert = 4, bhea = 5, bstr = 6, bstop = 8, bfrm = 9, bow = 10, bep, bcrc = 17, bext = 18 } ;
+public enum MFERtag
+{   bend = 0, byteOrder = 1, block = 4, channel = 5, sequence = 6, waveform = 8, lead = 9, dataType = 10, sampling, bcrc = 17, nil = 18 } ;
 
 namespace MFER
 {
@@ -606,16 +606,16 @@ namespace MFER
 					i2 = i2 + ii;
 
 	            			switch(bf[point]){
-					case (byte)bsp.bend:
+					case (byte)MFERtag.bend:
 						break;
-					case (byte)bsp.bbss:
+					case (byte)MFERtag.byteOrder:
 						if(n<2){
 							GetData(out data, point, bf);
 							if(data == 0)endian =false;
 							else if(data == 1)endian = true;
 						}
 						break;
-					case (byte)bsp.bert:
+					case (byte)MFERtag.block:
 						GetData32(out data, n, point+i2, bf);
 						wb.block = data;
 						if(ch == 0)for(i=1; i<=wb.channel; i++){
@@ -623,12 +623,12 @@ namespace MFER
 							wz.block = wb.block;
 						}
 						break;
-					case (byte)bsp.bhea:
+					case (byte)MFERtag.channel:
 						GetData32(out data, n, point+i2, bf);
 						wb.channel = data;
 						SetChannel(data);
 						break;
-					case (byte)bsp.bstr:
+					case (byte)MFERtag.sequence:
 						GetData32(out data, n, point+i2, bf);
 						wb.sequence = data;
 						if(ch == 0)for(i=1; i<=wb.channel; i++){
@@ -636,20 +636,20 @@ namespace MFER
 							wz.sequence = wb.sequence;
 						}
 						break;
-					case (byte)bsp.bstop:
+					case (byte)MFERtag.waveform:
 						GetData16(out data, n, point+i2, bf);
 						for(i=0; i<MFERdef.WaveformCode.Length; i++){
 							if(MFERdef.WaveformCode[i] == data)break;
 						}
 						break;
-					case (byte)bsp.bfrm:
+					case (byte)MFERtag.lead:
 						GetData16(out data, n, point+i2, bf);
 						for(i=0; i<MFERdef.ECGleadCode.Length; i++){
 							if(MFERdef.ECGleadCode[i] == data)break;
 						}
 						wb.wave_lead = data;
 						break;
-					case (byte)bsp.bow:
+					case (byte)MFERtag.dataType:
 						GetData16(out data, n, point+i2, bf);
 						wb.dType = data;
 						if(ch == 0)for(i=1; i<=wb.channel; i++){
@@ -660,7 +660,7 @@ namespace MFER
 							if(MFERdef.dTypeCode[i] == data)break;
 						}
 						break;
-					case 11:
+					case (byte)MFERtag.sampling:
 						if(n>6 || n<3)break;
 						
 						sbyte ex = (sbyte)bf[point+i2+1];
@@ -730,9 +730,9 @@ namespace MFER
 							}
 						}
 						break;
-					case (byte)bsp.bcrc:
+					case (byte)MFERtag.bcrc:
 						break;
-					case (byte)bsp.bext:
+					case (byte)MFERtag.nil:
 						GetData32(out data, n, point+i2, bf);
 						wb.nil = data;
 						break;
