@@ -400,7 +400,7 @@ namespace MFER
 		static void Main(string[] args)
 		{
 			if(args.Length !=0){
-				argFile = string.Copy(args[0]);
+				argFile = args[0];
 			}
 			else argFile = "";
 			Application.Run(new MFERForm());
@@ -483,8 +483,7 @@ namespace MFER
 		private void menuItemOpen_Click(object sender, System.EventArgs e)
 		{
 			if(openFile.ShowDialog() == DialogResult.OK){
-				string fn = openFile.FileName;
-				MFERanz(fn);
+				MFERanz(openFile.FileName);
 			}
 		}
 
@@ -665,7 +664,7 @@ namespace MFER
 						
 						sbyte ex = (sbyte)bf[point+i2+1];
 						GetData32(out data, n-2, point+i2+2, bf);
-						double ds = (double)(data * Math.Pow(10.0, ex));
+						double ds = data * Math.Pow(10.0, ex);
 
 						if(bf[point+i2] == 0){
 							wb.sampling = 1 / ds;
@@ -690,7 +689,7 @@ namespace MFER
 
 						sbyte ex1 = (sbyte)bf[point+i2+1];
 						GetData32(out data, n-2, point+i2+2, bf);
-						double ds1 = (double)(data * Math.Pow(10.0, ex1));
+						double ds1 = data * Math.Pow(10.0, ex1);
 
 						switch(bf[point+i2]){
 						case 0:
@@ -753,10 +752,8 @@ namespace MFER
 						}
 						int pos = 0;
 						bool full = false;
-						int seq = w0.sequence;
-						for(int s=0; s<seq && !full; s++){
-							int chs = w0.channel;
-							for(int c=1; c<=chs && !full; c++){
+						for(int s=0; s<w0.sequence && !full; s++){
+							for(int c=1; c<=w0.channel && !full; c++){
 								Waveview wd = GetDefInf(c, frm);
 								for(int b=0; b<wd.block; b++){
 									if(n <= pos || point + i2 + pos >= dtLen){
@@ -782,8 +779,8 @@ namespace MFER
 						wb = null;
 						break;
 					}
-					case (byte)0x3f:
-					case (byte)0x67:
+					case 0x3f:
+					case 0x67:
 						TLVanz(mode + 1, bf[point + 1] + 1, point + i2, point + i2 + n, bf);
 						f0 = false;
 						break;
@@ -955,8 +952,7 @@ namespace MFER
 			vSence = cForm.resolution;
 			hInt = cForm.sampling;
 			cForm.ViewInit(0);
-			int w = cForm.sequence * cForm.block;
-			Wave.AutoScrollMinSize = new Size(w, 0);
+			Wave.AutoScrollMinSize = new Size(cForm.sequence * cForm.block, 0);
 			this.Refresh();
 		}
 
@@ -965,7 +961,7 @@ namespace MFER
 			Graphics g = e.Graphics;
 			if(frm > 0){
 				int hP = Wave.AutoScrollPosition.X;
-				int vP = Wave.Height/2 + (int)(Wave.Height * ((tBar.Maximum/2)-tBar.Value) / tBar.Maximum);
+				int vP = Wave.Height/2 + Wave.Height * ((tBar.Maximum/2)-tBar.Value) / tBar.Maximum;
 				GetDefInf(dispCHN, dispFRM).Waveform(0, g, hP, vP, dvy);
 			}
 		}
