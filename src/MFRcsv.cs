@@ -890,15 +890,15 @@ namespace MFER
 
 		private int EnterEventNo()
 		{
-			EventOver ppp = new EventOver();
+			EventOver dlg = new EventOver();
 
-			ppp.evMaxSet(eventNumber);
-			if(ppp.ShowDialog(this) == DialogResult.Abort){
-				ppp.Dispose();
+			dlg.evMaxSet(eventNumber);
+			if(dlg.ShowDialog(this) == DialogResult.Abort){
+				dlg.Dispose();
 				return(-1);
 			}
-			eventNumber = ppp.evMaxGet;
-			ppp.Dispose();
+			eventNumber = dlg.evMaxGet;
+			dlg.Dispose();
 			return(0);
 		}
 
